@@ -142,12 +142,11 @@ static class BrailleAnaliz {
         List<int> cells = CodePoints(line).Where(ch => !char.IsControl(ch[0])).SelectMany(ch => Cells(ch, profile, ref number) ?? new List<int>()).ToList();
         if (cells.Count > 0) want.Add(cells);
       }
-      string comparison = "Beklenen metinle ("+Modes[profile]+") aynı.";
-      for (int l = 0; l < Math.Max(read.Count, want.Count) && comparison.EndsWith("aynı."); l++)
-        for (int c = 0; c < Math.Max(l < read.Count ? read[l].Count : 0, l < want.Count ? want[l].Count : 0); c++) {
-          string got = Cell(read, l, c), wanted = Cell(want, l, c);
-          if (got != wanted) { comparison = "Beklenen metinden farklı: satır "+(l+1)+", hücre "+(c+1)+": beklenen "+wanted+", okunan "+got+"."; break; }
-        }
+      string difference = null;
+      for (int l = 0; difference == null && l < Math.Max(read.Count, want.Count); l++)
+        for (int c = 0; difference == null && c < Math.Max(l < read.Count ? read[l].Count : 0, l < want.Count ? want[l].Count : 0); c++)
+          if (Cell(read, l, c) != Cell(want, l, c)) difference = "satır "+(l+1)+", hücre "+(c+1)+": beklenen "+Cell(want, l, c)+", okunan "+Cell(read, l, c);
+      string comparison = difference == null ? "Beklenen metinle ("+Modes[profile]+") aynı." : "Beklenen metinden farklı: "+difference+".";
       summary += " "+comparison;
       report.Add(comparison);
     }
@@ -205,8 +204,8 @@ static class BrailleAnaliz {
     } finally { File.Delete(png); File.Delete(png+".png"); }
   }
 
-  // 3D models: the vertices at or above the lowest z plus the cut height, linked when closer than the dot's radius
-  // (so that neighbouring dots of standard pitch stay apart); a group wider than twice the diameter is the plate.
+  // 3D models: the vertices at or above the lowest z plus the cut height, linked within a little over the dot's radius
+  // (centre to rim; neighbouring dots of standard pitch stay apart); a group wider than twice the diameter is the plate.
   static List<PointF> Model(string file, string kind, string heightText, string diameterText) {
     float height = Number(heightText, "3D dosyası için kesit yüksekliği bir sayı olmalı.");
     float diameter = Number(diameterText, "Nokta çapı pozitif bir sayı olmalı.");
@@ -232,8 +231,8 @@ static class BrailleAnaliz {
       cut.RemoveAt(0);
       for (int i = 0; i < group.Count; i++) {
         PointF p = group[i];
-        group.AddRange(cut.Where(q => Distance(p, q) <= diameter/2));
-        cut.RemoveAll(q => Distance(p, q) <= diameter/2);
+        group.AddRange(cut.Where(q => Distance(p, q) < 0.55*diameter));
+        cut.RemoveAll(q => Distance(p, q) < 0.55*diameter);
       }
       if (Math.Max(group.Max(p => p.X)-group.Min(p => p.X), group.Max(p => p.Y)-group.Min(p => p.Y)) <= 2*diameter)
         dots.Add(new PointF(group.Average(p => p.X), group.Average(p => p.Y)));

@@ -92,9 +92,9 @@ public class InspectorTests {
   }
 
   [Fact]
-  public void SpeakSendsTheChosenRowToEspeak() {
+  public void SpeakSendsTheChosenRowToEspeakAndStopEndsIt() {
     string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, path = Environment.GetEnvironmentVariable("PATH");
-    File.WriteAllText(Path.Combine(folder, "espeak-ng"), "#!/bin/sh\ncat > \"$0.txt\"\n");
+    File.WriteAllText(Path.Combine(folder, "espeak-ng"), "#!/bin/sh\necho $$ > \"$0.pid\"\ncat > \"$0.txt\"\nexec sleep 60\n");
     Process.Start("chmod", "+x " + folder + "/espeak-ng").WaitForExit();
     Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
     try {
@@ -106,6 +106,10 @@ public class InspectorTests {
       string spoken = Path.Combine(folder, "espeak-ng.txt");
       Until(() => File.Exists(spoken) && File.ReadAllText(spoken).Length > 0);
       Assert.Equal("A: 4 6, 1", File.ReadAllText(spoken));
+      string process = "/proc/" + File.ReadAllText(Path.Combine(folder, "espeak-ng.pid")).Trim() + "/cmdline";
+      Assert.NotEmpty(File.ReadAllText(process));
+      Find<Button>(form, "Sesi &durdur").PerformClick();
+      Until(() => !File.Exists(process) || File.ReadAllText(process).Length == 0);
       form.Close();
     } finally { Environment.SetEnvironmentVariable("PATH", path); Directory.Delete(folder, true); }
   }
