@@ -55,10 +55,10 @@ public class InspectorTests {
 
   [Fact]
   public void RefreshListsOtherWindowsButNotItsOwn() {
-    Process xmessage = Process.Start("xmessage", "-title \"Deneme editörü\" merhaba");
+    Process xmessage = Process.Start("xmessage", "-title \"Deneme editoru\" merhaba");
     try {
       Form form = Open();
-      Assert.DoesNotContain(form.Text, Refresh(form, "Deneme editörü"));
+      Assert.DoesNotContain(form.Text, Refresh(form, "Deneme editoru"));
       form.Close();
     } finally { xmessage.Kill(); }
   }
@@ -116,7 +116,7 @@ public class InspectorTests {
 
   [Fact]
   public void CaptureSendsThePrimarySelectionOfTheChosenWindow() {
-    Process xmessage = Process.Start("xmessage", "-title Seçim merhaba");
+    Process xmessage = Process.Start("xmessage", "-title Secim merhaba");
     Process xclip = Process.Start(new ProcessStartInfo("xclip", "-i -selection primary") { UseShellExecute = false, RedirectStandardInput = true });
     byte[] text = Encoding.UTF8.GetBytes("Iğdır 7");
     xclip.StandardInput.BaseStream.Write(text, 0, text.Length);
@@ -124,7 +124,7 @@ public class InspectorTests {
     xclip.WaitForExit();
     try {
       Form form = Open();
-      Refresh(form, "Seçim");
+      Refresh(form, "Secim");
       object item = Find<ComboBox>(form, "Açık editör penceresi").SelectedItem;
       ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Home, "Turkish_Braille_Editor_Inspector.exe") + "\" --capture " + ((IntPtr)item.GetType().GetField("Handle").GetValue(item)).ToInt64()) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
       Process capture = Process.Start(info);
