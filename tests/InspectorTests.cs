@@ -106,10 +106,10 @@ public class InspectorTests {
       string spoken = Path.Combine(folder, "espeak-ng.txt");
       Until(() => File.Exists(spoken) && File.ReadAllText(spoken).Length > 0);
       Assert.Equal("A: 4 6, 1", File.ReadAllText(spoken));
-      string process = "/proc/" + File.ReadAllText(Path.Combine(folder, "espeak-ng.pid")).Trim() + "/cmdline";
-      Assert.NotEmpty(File.ReadAllText(process));
+      string process = "/proc/" + File.ReadAllText(Path.Combine(folder, "espeak-ng.pid")).Trim();
+      Assert.True(Directory.Exists(process));
       Find<Button>(form, "Sesi &durdur").PerformClick();
-      Until(() => !File.Exists(process) || File.ReadAllText(process).Length == 0);
+      Until(() => !Directory.Exists(process));
       form.Close();
     } finally { Environment.SetEnvironmentVariable("PATH", path); Directory.Delete(folder, true); }
   }
