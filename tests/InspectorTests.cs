@@ -40,7 +40,7 @@ public class InspectorTests {
     Find<TextBox>(form, "İsteğe bağlı metin").Text = text;
     Find<ComboBox>(form, "Yapıştırma yorumlama biçimi").SelectedIndex = mode;
     Find<Button>(form, "Yapıştırılanı &önizle").PerformClick();
-    Until(() => Find<TextBox>(form, "Ayrıntılı metin raporu").Text.Length > 0);
+    Until(() => Report(form).Length > 0);
     return Rows(form);
   }
   // As the file button does: Analyze with the request, ShowError on a failure.
