@@ -231,8 +231,7 @@ static class BrailleAnaliz {
       cut.RemoveAt(0);
       for (int i = 0; i < group.Count; i++) {
         PointF p = group[i];
-        group.AddRange(cut.Where(q => Distance(p, q) < 0.55*diameter));
-        cut.RemoveAll(q => Distance(p, q) < 0.55*diameter);
+        cut.RemoveAll(q => { bool linked = Distance(p, q) < 0.55*diameter; if (linked) group.Add(q); return linked; });
       }
       if (Math.Max(group.Max(p => p.X)-group.Min(p => p.X), group.Max(p => p.Y)-group.Min(p => p.Y)) <= 2*diameter)
         dots.Add(new PointF(group.Average(p => p.X), group.Average(p => p.Y)));
