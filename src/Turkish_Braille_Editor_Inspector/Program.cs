@@ -126,7 +126,7 @@ class Inspector : Form {
       uint pid; GetWindowThreadProcessId(h, out pid);
       StringBuilder title = new StringBuilder(1024);
       GetWindowText(h, title, title.Capacity);
-      if (IsWindowVisible(h) && pid!=(ulong)Process.GetCurrentProcess().Id && title.Length>0)
+      if (IsWindowVisible(h) && pid!=Process.GetCurrentProcess().Id && title.Length>0)
         windows.Items.Add(new WindowItem { Handle=h, Title=title.ToString() });
       return true;
     }, IntPtr.Zero);
@@ -190,7 +190,7 @@ class Inspector : Form {
           int absoluteEnd=(int)current.End;
           return Request(paragraph, absoluteStart-paragraphStart, absoluteEnd-(int)active.Start, fontName);
         }
-      } catch (System.Runtime.InteropServices.COMException) {
+      } catch (COMException) {
       } finally {
         if (application!=null) Marshal.ReleaseComObject(application);
       }
@@ -257,7 +257,7 @@ class Inspector : Form {
       if (!string.Equals(face.ToString(),family,StringComparison.OrdinalIgnoreCase)) return null;
       uint size=GetFontData(dc,0,0,null,0);
       if (size==uint.MaxValue || size==0 || size>16777216) return null;
-      byte[] data=new byte[(int)size];
+      byte[] data=new byte[size];
       if (GetFontData(dc,0,0,data,size)!=size) return null;
       using (var sha=System.Security.Cryptography.SHA256.Create()) return BitConverter.ToString(sha.ComputeHash(data)).Replace("-","").ToLowerInvariant();
     } finally {
