@@ -167,7 +167,7 @@ class Inspector : Form {
         object native=null;
         EnumChildWindows(hwnd, delegate(IntPtr h, IntPtr p) {
           StringBuilder cls = new StringBuilder(256);
-          GetClassName(h, cls, 256);
+          GetClassName(h, cls, cls.Capacity);
           if (cls.ToString()=="_WwG") {
             Guid iid=new Guid("00020400-0000-0000-C000-000000000046"); object found;
             if (AccessibleObjectFromWindow(h, 0xFFFFFFF0, ref iid, out found)==0) { native=found; return false; }
@@ -185,10 +185,7 @@ class Inspector : Form {
           if (paragraph.Length>10000) throw new Exception("Seçim ve paragraf bağlamı 10.000 karakteri aşıyor.");
           string fontName=active.Font.Name as string;
           if (string.IsNullOrEmpty(fontName)) throw new Exception("Paragraf bağlamında birden fazla font var. Tek fontlu bir paragraf seçin veya yapıştırma önizlemesini kullanın.");
-          int absoluteStart=(int)current.Start;
-          int paragraphStart=(int)active.Start;
-          int absoluteEnd=(int)current.End;
-          return Request(paragraph, absoluteStart-paragraphStart, absoluteEnd-(int)active.Start, fontName);
+          return Request(paragraph, (int)current.Start-(int)active.Start, (int)current.End-(int)active.Start, fontName);
         }
       } catch (COMException) {
       } finally {
@@ -220,8 +217,7 @@ class Inspector : Form {
           var beforeProbe=paragraph.Clone();
           beforeProbe.MoveEndpointByRange(System.Windows.Automation.Text.TextPatternRangeEndpoint.End, selected, System.Windows.Automation.Text.TextPatternRangeEndpoint.Start);
           int start=beforeProbe.GetText(10001).Length;
-          object value=paragraph.GetAttributeValue(System.Windows.Automation.TextPattern.FontNameAttribute);
-          string fontName=value as string;
+          string fontName=paragraph.GetAttributeValue(TextPattern.FontNameAttribute) as string;
           if (string.IsNullOrEmpty(fontName)) fontName="bilinmiyor veya karışık";
           result=Request(context, start, start+selectedText.Length, fontName);
         } finally {
