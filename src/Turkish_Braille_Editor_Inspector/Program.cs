@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Windows.Automation;
+using System.Windows.Automation.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -198,31 +199,31 @@ class Inspector : Form {
     foreach (AutomationElement candidate in candidates) {
       if (candidate.Current.IsPassword) continue;
       TextPattern pattern=(TextPattern)candidate.GetCurrentPattern(TextPattern.Pattern);
-      foreach (System.Windows.Automation.Text.TextPatternRange selected in pattern.GetSelection()) {
-        System.Windows.Automation.Text.TextPatternRange original=selected.Clone();
+      foreach (TextPatternRange selected in pattern.GetSelection()) {
+        TextPatternRange original=selected.Clone();
         try {
           string selectedText=selected.GetText(10001);
           if (selectedText.Length==0) continue;
           if (selectedText.Length>10000) throw new Exception("Seçim 10.000 karakteri aşıyor.");
           if (result!=null) throw new Exception("Birden fazla seçim bulundu; hedef editörde tek bir metin seçimi bırakın.");
           var paragraph=selected.Clone();
-          paragraph.ExpandToEnclosingUnit(System.Windows.Automation.Text.TextUnit.Paragraph);
+          paragraph.ExpandToEnclosingUnit(TextUnit.Paragraph);
           var endProbe=selected.Clone();
-          endProbe.MoveEndpointByRange(System.Windows.Automation.Text.TextPatternRangeEndpoint.Start, selected, System.Windows.Automation.Text.TextPatternRangeEndpoint.End);
-          endProbe.ExpandToEnclosingUnit(System.Windows.Automation.Text.TextUnit.Paragraph);
-          if (paragraph.CompareEndpoints(System.Windows.Automation.Text.TextPatternRangeEndpoint.End, endProbe, System.Windows.Automation.Text.TextPatternRangeEndpoint.End)<0)
-            paragraph.MoveEndpointByRange(System.Windows.Automation.Text.TextPatternRangeEndpoint.End, endProbe, System.Windows.Automation.Text.TextPatternRangeEndpoint.End);
+          endProbe.MoveEndpointByRange(TextPatternRangeEndpoint.Start, selected, TextPatternRangeEndpoint.End);
+          endProbe.ExpandToEnclosingUnit(TextUnit.Paragraph);
+          if (paragraph.CompareEndpoints(TextPatternRangeEndpoint.End, endProbe, TextPatternRangeEndpoint.End)<0)
+            paragraph.MoveEndpointByRange(TextPatternRangeEndpoint.End, endProbe, TextPatternRangeEndpoint.End);
           string context=paragraph.GetText(10001);
           if (context.Length>10000) throw new Exception("Paragraf bağlamı 10.000 karakteri aşıyor.");
           var beforeProbe=paragraph.Clone();
-          beforeProbe.MoveEndpointByRange(System.Windows.Automation.Text.TextPatternRangeEndpoint.End, selected, System.Windows.Automation.Text.TextPatternRangeEndpoint.Start);
+          beforeProbe.MoveEndpointByRange(TextPatternRangeEndpoint.End, selected, TextPatternRangeEndpoint.Start);
           int start=beforeProbe.GetText(10001).Length;
           string fontName=paragraph.GetAttributeValue(TextPattern.FontNameAttribute) as string;
           if (string.IsNullOrEmpty(fontName)) fontName="bilinmiyor veya karışık";
           result=Request(context, start, start+selectedText.Length, fontName);
         } finally {
           var active=pattern.GetSelection();
-          if (active.Length==1 && (active[0].CompareEndpoints(System.Windows.Automation.Text.TextPatternRangeEndpoint.Start, original, System.Windows.Automation.Text.TextPatternRangeEndpoint.Start)!=0 || active[0].CompareEndpoints(System.Windows.Automation.Text.TextPatternRangeEndpoint.End, original, System.Windows.Automation.Text.TextPatternRangeEndpoint.End)!=0))
+          if (active.Length==1 && (active[0].CompareEndpoints(TextPatternRangeEndpoint.Start, original, TextPatternRangeEndpoint.Start)!=0 || active[0].CompareEndpoints(TextPatternRangeEndpoint.End, original, TextPatternRangeEndpoint.End)!=0))
             original.Select();
         }
       }
