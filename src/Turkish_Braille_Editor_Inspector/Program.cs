@@ -74,20 +74,20 @@ class Inspector : Form {
     Labelled(panel, "PDF: okunacak sayfa numarası", pdfPage);
     Labelled(panel, "3D: zemin üstünde kesit Z yüksekliği (3MF: mm; STL: dosya birimi)", cutHeight);
     Labelled(panel, "3D: tasarım nokta çapı (3MF: mm; STL: dosya birimi)", dotDiameter);
-    Button svg = new Button { Text="Dosya incele (Alt+&V)", Width=200 };
-    svg.Click += async delegate {
+    Button inspectFile = new Button { Text="Dosya incele (Alt+&V)", Width=200 };
+    inspectFile.Click += async delegate {
       using (OpenFileDialog dialog = new OpenFileDialog()) {
         dialog.Title="Braille dosyası seçin";
         dialog.Filter="Desteklenen dosyalar|*.svg;*.pdf;*.png;*.jpg;*.jpeg;*.stl;*.3mf|SVG|*.svg|PDF|*.pdf|Görüntü|*.png;*.jpg;*.jpeg|3D model|*.stl;*.3mf"; dialog.CheckFileExists=true; dialog.Multiselect=false;
         if (dialog.ShowDialog(this)!=DialogResult.OK) return;
         try {
           if (new FileInfo(dialog.FileName).Length>40000000L) throw new Exception("Dosya en fazla 40 MB olabilir.");
-          svg.Enabled=false;
+          inspectFile.Enabled=false;
           await Analyze(new Dictionary<string,object> { { "file", dialog.FileName }, { "expected", pasted.Text }, { "profile", new[] { "text", "math", "code", "unicode" }[mode.SelectedIndex] }, { "page", pdfPage.Text }, { "height", cutHeight.Text }, { "diameter", dotDiameter.Text } });
-        } catch (Exception ex) { ShowError(ex); } finally { svg.Enabled=true; }
+        } catch (Exception ex) { ShowError(ex); } finally { inspectFile.Enabled=true; }
       }
     };
-    panel.Controls.Add(svg);
+    panel.Controls.Add(inspectFile);
     summary.ReadOnly=true; summary.Multiline=true; summary.Height=40;
     Labelled(panel, "Sonuç özeti", summary);
     cells.Height=180; cells.ReadOnly=true; cells.AllowUserToAddRows=false; cells.AllowUserToDeleteRows=false; cells.AllowUserToOrderColumns=false; cells.RowHeadersVisible=false; cells.MultiSelect=false; cells.SelectionMode=DataGridViewSelectionMode.CellSelect;
